@@ -48,6 +48,15 @@ namespace ModuleCali
             cmbPowerBoard.SelectedItem = powerBoardCali.param.PowerBoardPort;
 
             dView.DoubleBuffered(true);
+
+            // Mono 的 DataGridView 不触发 ColumnHeaderMouseDoubleClick，由 MouseDoubleClick 转发
+            if (Type.GetType("Mono.Runtime") != null)
+                dView.MouseDoubleClick += (s, e) =>
+                {
+                    var hit = dView.HitTest(e.X, e.Y);
+                    if (hit.Type == DataGridViewHitTestType.ColumnHeader)
+                        dView_ColumnHeaderMouseDoubleClick(s, new DataGridViewCellMouseEventArgs(hit.ColumnIndex, -1, e.X, e.Y, e));
+                };
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace ModuleCali
         }
 
         public JBoardType JBoardType = JBoardType.JOMF6904;
-        private NgiInterface.NgiInterfaces J_Conn = (NgiInterface.NgiInterfaces)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("670DEDF2-EFE3-4A5F-BA68-29575E984DB3")));
+        private NgiInterface.NgiInterfaces J_Conn = new NgiInterface.NgiInterfaces();
         private bool m_Connected = false;
 
         public bool InitPort(string PortName)
@@ -165,4 +165,9 @@ namespace ModuleCali
         /// </summary>
         private bool bJOMF8910D_TOP = true;
     }
+
+    public enum JBoardType { JOMF6904, JOMF6908, JOMF8910, JOMF8910D }
+
+    /// <summary>写入J板寄存器2的校准类型</summary>
+    public enum JCalType { CalVoltage = 0, CalBigCurrent = 1, CalMidCurrent = 2 }
 }

@@ -1,6 +1,5 @@
 using CommonLib;
 using CommonLib.LOG;
-using CommonLib.Manage;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -8,7 +7,6 @@ using System.Text;
 using System.IO.Ports;
 using System.Threading;
 using System.Linq.Expressions;
-using CommonLib.LOG.Trace;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
 
@@ -204,7 +202,7 @@ namespace ModuleCali
         }
 
 
-        public bool WritePowerEn(int index, bool En, ushort PreDA, ushort _2ndDA)
+        public bool WritePowerEn(int index, bool En, ushort PreDA = 0, ushort _2ndDA = 0)
         {
             bool OK = false;
 
@@ -492,6 +490,7 @@ namespace ModuleCali
 
         private void DecodeWriteEEPromErrorInfo(byte[] buffer)
         {
+            LogStorage.Logs.Add(LogLevel.Error, string.Format("{0}命令返回错误 状态:0x{1:X2}", (Command)(byte)(buffer[CmdPos] - 0x60), buffer[DataPos]));
         }
 
         private bool DeCodeChannelInfo(byte[] buffer, int datalen)
