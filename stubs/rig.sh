@@ -12,7 +12,8 @@ start)
     mkdir -p "$run"
     gcc -shared -fPIC -o "$here/ptyline.so" "$here/ptyline.c" -ldl
     dotnet build "$here/Rig/Rig.csproj" -nologo -v q > "$run/build.log" || { cat "$run/build.log"; exit 1; }
-    rm -f "$run/power" "$run/j" /dev/ttyUSB0 /dev/ttyUSB1
+    rm -f "$run/power" "$run/j"
+    for line in /dev/ttyUSB0 /dev/ttyUSB1; do [ ! -L "$line" ] || rm "$line"; done
     socat pty,link=/dev/ttyUSB0,raw,echo=0 pty,link="$run/power",raw,echo=0 &
     echo $! > "$run/pids"
     socat pty,link=/dev/ttyUSB1,raw,echo=0 pty,link="$run/j",raw,echo=0 &
