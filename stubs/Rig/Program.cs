@@ -50,8 +50,8 @@ namespace Rig
 
         static void Main(string[] args)
         {
-            new Thread(() => ServePowerBoard(args[0])) { IsBackground = true }.Start();
-            ServeJBoard(args[1]);
+            new Thread(() => Serve(args[0], PowerReply)) { IsBackground = true }.Start();
+            Serve(args[1], JReply);
         }
 
         static FileStream OpenLine(string path)
@@ -81,8 +81,8 @@ namespace Rig
             return (ushort)Math.Max(0, Math.Min(ushort.MaxValue, Math.Round(value)));
         }
 
-        // ---------------------------------------------------------------- 电源板
-        static void ServePowerBoard(string path)
+        /// <summary>服务一条线：收到的字节交给 nextReply，每个应答一次写出</summary>
+        static void Serve(string path, Func<List<byte>, byte[]> nextReply)
         {
             using (var line = OpenLine(path))
             {
@@ -93,15 +93,21 @@ namespace Rig
                     int n = line.Read(buffer, 0, buffer.Length);
                     if (n <= 0) { Thread.Sleep(10); continue; }
                     pending.AddRange(buffer.Take(n));
-                    byte[] frame;
-                    while ((frame = TakeFrame(pending)) != null)
+                    byte[] reply;
+                    while ((reply = nextReply(pending)) != null)
                     {
-                        byte[] reply = Answer(frame);
                         line.Write(reply, 0, reply.Length);
                         line.Flush();
                     }
                 }
             }
+        }
+
+        // ---------------------------------------------------------------- 电源板
+        static byte[] PowerReply(List<byte> pending)
+        {
+            byte[] frame = TakeFrame(pending);
+            return frame == null ? null : Answer(frame);
         }
 
         /// <summary>取出一帧：0x68 0x01 命令 序号 长度(低,高) 数据 和校验 0x16；校验或帧尾错误的丢弃</summary>
@@ -193,31 +199,18 @@ namespace Rig
         }
 
         // ---------------------------------------------------------------- J板
-        static void ServeJBoard(string path)
+        /// <summary>一行请求，应答一行</summary>
+        static byte[] JReply(List<byte> pending)
         {
-            using (var line = OpenLine(path))
-            {
-                var text = new List<byte>();
-                var buffer = new byte[256];
-                while (true)
-                {
-                    int n = line.Read(buffer, 0, buffer.Length);
-                    if (n <= 0) { Thread.Sleep(10); continue; }
-                    foreach (byte b in buffer.Take(n))
-                    {
-                        if (b != '\n') { text.Add(b); continue; }
-                        string request = System.Text.Encoding.ASCII.GetString(text.ToArray()).Trim();
-                        text.Clear();
-                        string answer;
-                        lock (sync)
-                            answer = JAnswer(request.Split(' '));
-                        Console.WriteLine("J {0} -> {1}", request, answer);
-                        byte[] reply = System.Text.Encoding.ASCII.GetBytes(answer + "\n");
-                        line.Write(reply, 0, reply.Length);
-                        line.Flush();
-                    }
-                }
-            }
+            int end = pending.IndexOf((byte)'\n');
+            if (end < 0) return null;
+            string request = System.Text.Encoding.ASCII.GetString(pending.GetRange(0, end).ToArray()).Trim();
+            pending.RemoveRange(0, end + 1);
+            string answer;
+            lock (sync)
+                answer = JAnswer(request.Split(' '));
+            Console.WriteLine("J {0} -> {1}", request, answer);
+            return System.Text.Encoding.ASCII.GetBytes(answer + "\n");
         }
 
         static string JAnswer(string[] request)
