@@ -39,7 +39,7 @@ namespace ModuleCali
             this.BtnPowerBoard = new System.Windows.Forms.Button();
             this.labelCalibrateBoard = new System.Windows.Forms.Label();
             this.cmbCaliBoard = new System.Windows.Forms.ComboBox();
-            this.PowerBoardPort = new System.Windows.Forms.Label();
+            this.labelPowerBoard = new System.Windows.Forms.Label();
             this.cmbPowerBoard = new System.Windows.Forms.ComboBox();
             this.dView = new System.Windows.Forms.DataGridView();
             this.pnlLog = new System.Windows.Forms.Panel();
@@ -90,7 +90,7 @@ namespace ModuleCali
             this.grpParam.Controls.Add(this.BtnPowerBoard);
             this.grpParam.Controls.Add(this.labelCalibrateBoard);
             this.grpParam.Controls.Add(this.cmbCaliBoard);
-            this.grpParam.Controls.Add(this.PowerBoardPort);
+            this.grpParam.Controls.Add(this.labelPowerBoard);
             this.grpParam.Controls.Add(this.cmbPowerBoard);
             this.grpParam.Dock = System.Windows.Forms.DockStyle.Fill;
             this.grpParam.Location = new System.Drawing.Point(0, 0);
@@ -177,14 +177,14 @@ namespace ModuleCali
             this.cmbCaliBoard.Size = new System.Drawing.Size(121, 20);
             this.cmbCaliBoard.TabIndex = 2;
             // 
-            // PowerBoardPort
+            // labelPowerBoard
             // 
-            this.PowerBoardPort.AutoSize = true;
-            this.PowerBoardPort.Location = new System.Drawing.Point(11, 24);
-            this.PowerBoardPort.Name = "PowerBoardPort";
-            this.PowerBoardPort.Size = new System.Drawing.Size(65, 12);
-            this.PowerBoardPort.TabIndex = 1;
-            this.PowerBoardPort.Text = "电源板串口";
+            this.labelPowerBoard.AutoSize = true;
+            this.labelPowerBoard.Location = new System.Drawing.Point(11, 24);
+            this.labelPowerBoard.Name = "labelPowerBoard";
+            this.labelPowerBoard.Size = new System.Drawing.Size(65, 12);
+            this.labelPowerBoard.TabIndex = 1;
+            this.labelPowerBoard.Text = "电源板串口";
             // 
             // cmbPowerBoard
             // 
@@ -259,7 +259,7 @@ namespace ModuleCali
         private System.Windows.Forms.GroupBox grpParam;
         private System.Windows.Forms.Label labelCalibrateBoard;
         private System.Windows.Forms.ComboBox cmbCaliBoard;
-        private System.Windows.Forms.Label PowerBoardPort;
+        private System.Windows.Forms.Label labelPowerBoard;
         private System.Windows.Forms.ComboBox cmbPowerBoard;
         private System.Windows.Forms.Button BtnCaliBoard;
         private System.Windows.Forms.Button BtnPowerBoard;

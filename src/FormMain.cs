@@ -265,7 +265,7 @@ namespace ModuleCali
         {
              powerBoardCali.powerBoard.WritePowerEn(1, true);
             ChannelInfo6414 channelInfo;
-            powerBoardCali.powerBoard.ReadChanelInfo(1,out channelInfo);
+            powerBoardCali.powerBoard.ReadChannelInfo(1,out channelInfo);
         }
 
         /// <summary>

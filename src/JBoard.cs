@@ -30,8 +30,8 @@ namespace ModuleCali
             int Baudrate = 115200;
 
             // A positive result means the port opened.
-            int JConnceted = J_Conn.openEX(PortName, Baudrate,0, 4, 500, 3);
-            Connected = JConnceted > 0;
+            int JConnected = J_Conn.openEX(PortName, Baudrate,0, 4, 500, 3);
+            Connected = JConnected > 0;
             return Connected;
         }
 

@@ -339,7 +339,7 @@ namespace ModuleCali
             return OK;
         }
 
-        public bool ReadChanelInfo(int Index, out ChannelInfo6414 channelInfo)
+        public bool ReadChannelInfo(int Index, out ChannelInfo6414 channelInfo)
         {
             bool OK = false;
 

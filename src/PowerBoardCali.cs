@@ -149,7 +149,7 @@ namespace ModuleCali
                 Must(powerBoard.WritePowerEn(ch, true, (ushort)Value(row, "PreDAC" + (n + 1)), (ushort)dac[n]), "打开通道");
                 trueV[n] = jBoard.ReadJTrueValue(j, JCalType.CalVoltage, delay);
                 row["TrueV" + (n + 1)] = trueV[n];
-                Must(powerBoard.ReadChanelInfo(ch, out channelInfo), "读取通道信息");
+                Must(powerBoard.ReadChannelInfo(ch, out channelInfo), "读取通道信息");
                 adV[n] = channelInfo.ADVoltage[sub];
             }
 
@@ -175,7 +175,7 @@ namespace ModuleCali
             bool ok = Report(index, row, "_2ndDACOK", Math.Abs(errorV1) <= param._2ndDACMaxError);
 
             // 验证电压回读
-            Must(powerBoard.ReadChanelInfo(ch, out channelInfo), "读取通道信息");
+            Must(powerBoard.ReadChannelInfo(ch, out channelInfo), "读取通道信息");
             float readBackV = channelInfo._2ndVoltage[sub];
             float errorV2 = readBackV - trueVCheck;
             row["ReadBackV"] = readBackV;
@@ -193,7 +193,7 @@ namespace ModuleCali
                 for (int n = 0; n < 2; n++)
                 {
                     trueC[n] = jBoard.ReadJTrueValue(j, JCalType.CalBigCurrent, delay, (uint)Value(row, "BigRangeDAC" + (n + 1)));
-                    Must(powerBoard.ReadChanelInfo(ch, out channelInfo), "读取通道信息");
+                    Must(powerBoard.ReadChannelInfo(ch, out channelInfo), "读取通道信息");
                     adC[n] = channelInfo.ADCurrent[sub];
                     row["TrueBigRangeC" + (n + 1)] = trueC[n];
                     row["BigRangeADC" + (n + 1)] = adC[n];
@@ -207,7 +207,7 @@ namespace ModuleCali
 
                 // 验证大电流量程
                 float trueCCheck = jBoard.ReadJTrueValue(j, JCalType.CalBigCurrent, delay, (uint)Value(row, "Check_BigRangeDAC"));
-                Must(powerBoard.ReadChanelInfo(ch, out channelInfo), "读取通道信息");
+                Must(powerBoard.ReadChannelInfo(ch, out channelInfo), "读取通道信息");
                 float checkC = channelInfo.Current[sub];
                 float errorC = checkC - trueCCheck;
                 float maxC = Math.Max(param.BigRangeMaxErrorCurrent, param.BigRangeMaxErrorPercent * Math.Abs(trueCCheck));

@@ -60,7 +60,7 @@ namespace ModuleCali.Tests
         {
             var board = new PowerBoard();
             Assert.False(board.WritePowerEn(1, true));
-            Assert.False(board.ReadChanelInfo(1, out _));
+            Assert.False(board.ReadChannelInfo(1, out _));
             Assert.False(board.WriteEEProm());
         }
     }

@@ -117,13 +117,13 @@ namespace ModuleCali.Tests
             {
                 Assert.True(power.WritePowerEn(1, true, 1000, 8000));
                 float trueV = j.ReadJTrueValue(49, JCalType.CalVoltage, 20);
-                Assert.True(power.ReadChanelInfo(1, out var info));
+                Assert.True(power.ReadChannelInfo(1, out var info));
                 Assert.Equal(1, info.Index);
                 Assert.InRange(info.ADVoltage[0], 7000, 9000);
                 Assert.InRange(info._2ndVoltage[0], trueV * 0.95, trueV * 1.05);
 
                 float trueC = j.ReadJTrueValue(49, JCalType.CalBigCurrent, 20, 3000);
-                Assert.True(power.ReadChanelInfo(1, out info));
+                Assert.True(power.ReadChannelInfo(1, out info));
                 Assert.InRange(info.Current[0], trueC * 0.95 - 1, trueC * 1.05 + 1);
                 Assert.True(trueC > 10, "大电流应为 mA");
 
