@@ -40,15 +40,15 @@ namespace ModuleCali
             bool result = false;
             try
             {
-                string text2 = JsonConvert.SerializeObject(this); //  序列化
-                StringBuilder strSB = new StringBuilder(text2);
+                string jsonText = JsonConvert.SerializeObject(this); //  序列化
+                StringBuilder strSB = new StringBuilder(jsonText);
                 // Every comma becomes comma-newline for readability, including commas inside
                 // string values such as port names, so those strings change on the next save.
                 strSB.Replace(",", ",\n"); //  结束符换行
-                text2 = strSB.ToString();
+                jsonText = strSB.ToString();
                 // Encoding.Default is the system ANSI code page, and LoadParam reads with the same
                 // encoding, so both ends must change together.
-                File.WriteAllText("Param.json", text2, Encoding.Default);//  保存参数
+                File.WriteAllText("Param.json", jsonText, Encoding.Default);//  保存参数
             }
             catch (Exception ex)
             {

@@ -285,8 +285,8 @@ namespace ModuleCali
             if(columnName.Contains("En"))
             {
                 bool enable = false;
-                string e1 = dView.Rows[0].Cells[columnName].Value.ToString();
-                bool.TryParse(e1,out enable);
+                string firstValue = dView.Rows[0].Cells[columnName].Value.ToString();
+                bool.TryParse(firstValue,out enable);
                 foreach (DataRow dataRow in dt.Rows)
                 {
                     dataRow[columnName] = !enable;

@@ -253,7 +253,7 @@ namespace ModuleCali
 
         public bool WriteKBValue(int index, int subChannel, Range range, float K1, float B1, float K2 = 0, float B2 = 0)
         {
-            string a = string.Empty;
+            string message = string.Empty;
 
             bool OK = false;
 
@@ -288,7 +288,7 @@ namespace ModuleCali
 
             if (OK)
             {
-                a = string.Format("{0}通道{1}子通道{2}量程 K1:{3} B1:{4} K2:{5} B2:{6}写入成功",
+                message = string.Format("{0}通道{1}子通道{2}量程 K1:{3} B1:{4} K2:{5} B2:{6}写入成功",
                 index,
                 subChannel,
                 range.ToString(),
@@ -297,11 +297,11 @@ namespace ModuleCali
                 K2,
                 B2
                 );
-                LogStorage.Logs.Add(LogLevel.Info, a);
+                LogStorage.Logs.Add(LogLevel.Info, message);
             }
             else
             {
-                a = string.Format("{0}通道{1}子通道{2}量程 K1:{3} B1:{4} K2:{5} B2:{6}写入失败",
+                message = string.Format("{0}通道{1}子通道{2}量程 K1:{3} B1:{4} K2:{5} B2:{6}写入失败",
                 index,
                 subChannel,
                 range.ToString(),
@@ -310,7 +310,7 @@ namespace ModuleCali
                 K2,
                 B2
                 );
-                LogStorage.Logs.Add(LogLevel.Error, a);
+                LogStorage.Logs.Add(LogLevel.Error, message);
             }
             return OK;
         }
