@@ -103,7 +103,7 @@ namespace ModuleCali
                 {
                     // ReadXml merges into the existing tables, so calling Load on a populated set
                     // may add rows rather than replace them.
-                    var retCode = ReadXml(FileName);
+                    ReadXml(FileName);
                 }
             }
             catch (Exception ex)

@@ -66,8 +66,6 @@ namespace ModuleCali
         /// <param name="e"></param>
         void EventResultNotify(object sender, PowerBoardCaliResult e)
         {
-            var dt = sender as DataTable;
-
             var dataGridView = dView;
             if(dataGridView.InvokeRequired)
             {

@@ -48,21 +48,21 @@ namespace ModuleCali
             switch (JBoardType)
             {
                 case JBoardType.JOMF6904:
-                    J_Conn.WriteUint(0, (uint)0x3c);
+                    J_Conn.WriteUint(0, 0x3c);
                     break;
 
                 case JBoardType.JOMF6908:
-                    J_Conn.WriteUint(0, (uint)0x46);
+                    J_Conn.WriteUint(0, 0x46);
                     break;
 
                 case JBoardType.JOMF8910:
                 case JBoardType.JOMF8910D:
-                    J_Conn.WriteUint(0, (uint)0x98);
+                    J_Conn.WriteUint(0, 0x98);
                     break;
             }
 
             // This runs for every board type, including one that matches no case above.
-            J_Conn.WriteUint(1, (uint)0x00);
+            J_Conn.WriteUint(1, 0x00);
             System.Threading.Thread.Sleep(100);
         }
 
@@ -150,7 +150,7 @@ namespace ModuleCali
 
             System.Threading.Thread.Sleep(DelayTime);
 
-            int ret = J_Conn.ReadFloat(6, out data);
+            J_Conn.ReadFloat(6, out data);
 
             if (JCalType.CalBigCurrent == calType)
             {

@@ -212,7 +212,7 @@ namespace ModuleCali
             // The enable flag is the top two bits (0xC0), and the channel index shares the byte.
             // The index must stay below 64 or it changes the enable bits.
             CmdParam[pos++] = ((byte)((En ? 0xc0 : 0)| index));
-            CmdParam[pos++] = (byte)(0xf);
+            CmdParam[pos++] = 0xf;
             byte[] tmp = BitConverter.GetBytes(PreDA);
             Array.Copy(tmp, 0, CmdParam, pos, 2);
             pos += 2;
@@ -497,10 +497,10 @@ namespace ModuleCali
         {
             int i = 0;
             bool OK = false;
-            int pos = 6;
+            int pos = DataPos;
             // Byte 6 is the reply status; zero means success, and the values start right after it.
             // The payload read is 1 + 4×2 + 16×2 = 41 bytes.
-            if (buffer[6] == 0)
+            if (buffer[DataPos] == 0)
             {
                 OK = true;
 
@@ -543,8 +543,8 @@ namespace ModuleCali
         private bool DeCodeAllVoltageCurrentAlarm(byte[] buffer, int Datalen)
         {
             bool OK = false;
-            int pos = 6;
-            if (buffer[6] == 0)
+            int pos = DataPos;
+            if (buffer[DataPos] == 0)
             {
                 OK = true;
                 pos++;
