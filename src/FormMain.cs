@@ -8,7 +8,6 @@ using System.Reflection;
 
 using Newtonsoft.Json;
 
-using CuttingEdge.Conditions;
 using CommonLib.Translate;
 
 namespace ModuleCali
@@ -140,9 +139,6 @@ namespace ModuleCali
 
         private void BtnPowerBoard_Click(object sender, EventArgs e)
         {
-            // Condition.Requires throws when nothing is selected, so the null check below is never
-            // reached with null.
-            Condition.Requires(cmbPowerBoard.SelectedItem, "cmbPowerBoard.SelectedItem ").IsNotNull();
             if (cmbPowerBoard.SelectedItem != null)
             {
                 if (BtnPowerBoard.Text == "断开连接")
@@ -159,7 +155,6 @@ namespace ModuleCali
 
         private void BtnCaliBoard_Click(object sender, EventArgs e)
         {
-            Condition.Requires(cmbCaliBoard.SelectedItem, "cmbCaliBoard.SelectedItem ").IsNotNull();
             if (cmbCaliBoard.SelectedItem != null)
             {
                 if (BtnCaliBoard.Text == "断开连接")

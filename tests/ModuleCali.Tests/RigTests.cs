@@ -4,6 +4,7 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -104,6 +105,11 @@ namespace ModuleCali.Tests
 
             cali.InitCaliBoardPort("/dev/ttyUSB8");
             Assert.False(cali.jBoard.Connected);
+
+            // 没有选串口时点连接按钮什么也不做
+            using (var form = new FormMain())
+                foreach (var click in new[] { "BtnPowerBoard_Click", "BtnCaliBoard_Click" })
+                    typeof(FormMain).GetMethod(click, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, EventArgs.Empty });
         }
 
         [Fact]
