@@ -80,9 +80,9 @@ namespace ModuleCali
                     // For example, 48 becomes 50, 58 becomes 50 and 62 becomes 55.
                     if (PGPinIndex >= 48 && PGPinIndex <= 51) PGPinIndex = PGPinIndex + 2;  //POWER 需要替延
 
-                    if (PGPinIndex >= 52 && PGPinIndex <= 55) PGPinIndex = PGPinIndex + 3;//DC 需要替延 + 3
-                    if (PGPinIndex >= 58 && PGPinIndex <= 61) PGPinIndex = PGPinIndex - 8;  //VBUS 需要替延
-                    if (PGPinIndex >= 62 && PGPinIndex <= 65) PGPinIndex = PGPinIndex - 7;    //VCONN 需要替延  
+                    else if (PGPinIndex >= 52 && PGPinIndex <= 55) PGPinIndex = PGPinIndex + 3;//DC 需要替延 + 3
+                    else if (PGPinIndex >= 58 && PGPinIndex <= 61) PGPinIndex = PGPinIndex - 8;  //VBUS 需要替延
+                    else if (PGPinIndex >= 62 && PGPinIndex <= 65) PGPinIndex = PGPinIndex - 7;    //VCONN 需要替延  
                     break;
 
                 case JBoardType.JOMF6908:

@@ -134,6 +134,12 @@ namespace ModuleCali.Tests
                 Assert.True(trueC > 10, "大电流应为 mA");
 
                 Assert.False(power.WritePowerEn(12, true), "不存在的通道应返回失败");
+
+                // JOMF6904 的 POWER 引脚 50 只移一次，J板选通道 52
+                j.ReadJTrueValue(50, JCalType.CalVoltage, 0);
+                var driver = (NgiInterface.NgiInterfaces)typeof(JBoard).GetField("J_Conn", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(j);
+                Assert.Equal(0, driver.ReadFloat(0, out float jChannel));
+                Assert.Equal(52, jChannel);
             }
             finally
             {
