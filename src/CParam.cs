@@ -49,13 +49,12 @@ namespace ModuleCali
                 // Encoding.Default is the system ANSI code page, and LoadParam reads with the same
                 // encoding, so both ends must change together.
                 File.WriteAllText("Param.json", jsonText, Encoding.Default);//  保存参数
+                result = true;
             }
             catch (Exception ex)
             {
                 LogStorage.Logs.Add(CommonLib.LOG.LogLevel.Error, string.Format("{0} {1}", ex.Message, ex.StackTrace));
             }
-            // Always false, even when the write succeeds; callers cannot detect failure from this
-            // value.
             return result;
         }
         public static  CParam LoadParam()

@@ -128,6 +128,7 @@ namespace ModuleCali
             try
             {
                 WriteXml(FileName);
+                result = true;
             }
             catch (Exception ex)
             {
@@ -159,6 +160,7 @@ namespace ModuleCali
                 }
 
                 DBCSVFile.SaveDataSetToCSVWithHeader(FileName, this);
+                result = true;
             }
             catch (Exception ex)
             {
